@@ -1,0 +1,8 @@
+namespace BrideNor
+{
+    public interface IAliveReporter
+    {
+        void StartReporting();
+        void StopReporting();
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrideNor
+{
+    public interface ISchedulableTask : ISolvoMexTask
+    {
+        void SerializeMetadata(SolvoMexTaskScheduler interopTaskScheduler);
+        void DeserializeMetadata(SolvoMexTaskScheduler interopTaskScheduler);
+    }
+}

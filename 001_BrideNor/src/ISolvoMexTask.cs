@@ -1,0 +1,8 @@
+namespace BrideNor
+{
+    public interface ISolvoMexTask
+    {
+        void SerializeData();
+        void DeserializeData();
+    }
+}

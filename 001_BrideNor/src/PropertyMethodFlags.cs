@@ -1,0 +1,9 @@
+using System;
+
+namespace BrideNor
+{
+    public static class PropertyMethodFlags
+    {
+        public const Int32 kIsStatic = 0x08;
+    }
+}
