@@ -68,11 +68,13 @@ namespace BrideNor
             // the error buffer, so oversized messages are truncated.
             errorMessage = TruncateWithEllipsis(errorMessage, 4088);
 
+            Logger.Instance.DebugInfo("Error {" + errorCode.ToString() + "} occurred: " + e.Message);
+            Logger.Instance.DebugInfo("Stack trace: " + e.StackTrace);
+            // In-process sessions have no error buffer: the caller sees the empty result only.
+            if (m_errorBuffer == null) return;
             SolvoMexBufferWriter errorWriter = new SolvoMexBufferWriter(m_errorBuffer);
             errorWriter.WriteUInt32((UInt32)errorCode);
             errorWriter.WriteUTF8String(errorMessage);
-            Logger.Instance.DebugInfo("Error {" + errorCode.ToString() + "} occurred: " + e.Message);
-            Logger.Instance.DebugInfo("Stack trace: " + e.StackTrace);
         }
 
         /// <summary>

@@ -131,4 +131,31 @@ namespace BrideNor
             return s_instance;
         }
     }
+    //numeric out values are passed as a pointer to a block that holds the number
+    public class NumericMarshaler<T> : DNCoreInteropMarshaler where T : struct
+    {
+        private static NumericMarshaler<T> s_instance;
+
+        public override IntPtr MarshalManagedToNative(Object managedObj)
+        {
+            IntPtr pMem = HeapMemory.Alloc((uint)Marshal.SizeOf<T>());
+            Marshal.StructureToPtr((T)managedObj, pMem, false);
+            return pMem;
+        }
+
+        public override Object MarshalNativeToManaged(IntPtr pNativeData)
+        {
+            return Marshal.PtrToStructure<T>(pNativeData);
+        }
+
+        public static ICustomMarshaler GetInstance(string pstrCookie)
+        {
+            if (s_instance == null)
+            {
+                s_instance = new NumericMarshaler<T>();
+            }
+
+            return s_instance;
+        }
+    }
 }

@@ -561,10 +561,10 @@ namespace BrideNor
             // This unifies the overload with the correct method type that we intend to invoke.
             try
             {
-                // A parameter flagged IN_OPTIONAL but not RETURN is looked up as a by-ref type, so
-                // it matches an overload declared with ref. All other flag combinations match by
+                // A parameter flagged OUTPUT but not ARRAY_SAME_SIZED is looked up as a by-ref type, so
+                // it matches an overload declared with ref or out. All other flag combinations match by
                 // value. The type used is the runtime type of the NIStdType object.
-                Func<NIStdType, int, System.Type> typeMetricFunc = (NIStdType t, int i) => (m_paramFlags[i] & (int)DNParamFlags.IN_OPTIONAL) == (int)DNParamFlags.IN_OPTIONAL && (m_paramFlags[i] & (int)DNParamFlags.RETURN) != (int)DNParamFlags.RETURN
+                Func<NIStdType, int, System.Type> typeMetricFunc = (NIStdType t, int i) => (m_paramFlags[i] & (int)ParamFlags.OUTPUT) == (int)ParamFlags.OUTPUT && (m_paramFlags[i] & (int)ParamFlags.ARRAY_SAME_SIZED) != (int)ParamFlags.ARRAY_SAME_SIZED
                 ? t.GetType().MakeByRefType()
                 : t.GetType();
 

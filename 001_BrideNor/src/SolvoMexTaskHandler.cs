@@ -6,7 +6,9 @@ namespace BrideNor
     {
         public enum TaskID
         {
-            kInvalid
+            kInvalid,
+            ProcessCallback = DNCoreInteropTaskScheduler.TaskID.kExecuteEventCbkMeth,
+            NativeExecLoopComplete = DNCoreInteropTaskScheduler.TaskID.kDestroyNativeExecLoop
         }
 
         public abstract void SerializeDataBufferSize(uint size);

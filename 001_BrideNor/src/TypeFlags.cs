@@ -9,5 +9,14 @@ namespace BrideNor
         public const Int32 kTypeIsInterface = 0x04;
         public const Int32 kTypeIsArrayOfInterfaces = 0x08;
         public const Int32 kTypeIsByRef = 0x10;
+        public const Int32 kTypeIsReturn = 0x20;
+        public const Int32 kTypeIsWireOnly = 0x40;
+
+        public const Int32 None = 0;
+        public const Int32 IsEnum = kTypeIsEnum, ENUM = kTypeIsEnum;
+        public const Int32 IsEnumArray = kTypeIsArrayOfEnum, ENUM_ARRAY = kTypeIsArrayOfEnum;
+        public const Int32 IsByRef = kTypeIsByRef, OUTPUT = kTypeIsByRef;
+        public const Int32 RETURN = kTypeIsReturn;
+        public const Int32 WIRE_ONLY = kTypeIsWireOnly;
     }
 }

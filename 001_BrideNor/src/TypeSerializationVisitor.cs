@@ -100,13 +100,13 @@ namespace BrideNor
 
         public override void Visit(DNCoreObject_t dnCoreObjT)
         {
-            m_dataBufferWriter.WriteInt16((short)NIStdType.ID.kDNCoreObject);
+            m_dataBufferWriter.WriteInt16((short)DNCoreInteropType.ID.kDNCoreObject);
             m_dataBufferWriter.WriteIntPtr(m_session.GetHandle(dnCoreObjT.GetType()));
         }
 
         public override void Visit(DNCoreEnum_t dnCoreEnumT)
         {
-            m_dataBufferWriter.WriteInt16((short)NIStdType.ID.kDNCoreEnum);
+            m_dataBufferWriter.WriteInt16((short)DNCoreInteropType.ID.kDNCoreEnum);
             m_dataBufferWriter.WriteIntPtr(m_session.GetHandle(dnCoreEnumT.GetType()));
             m_dataBufferWriter.WriteUInt32(dnCoreEnumT.GetTypeSize());
         }
