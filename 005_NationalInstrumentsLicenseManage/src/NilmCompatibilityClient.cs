@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Google.Protobuf.Collections;
 using Grpc.Core;
+using Grpc.Net.Client;
 using NationalInstruments.LicenseManagement.NilmCompatibility.V1;
 
 namespace NationalInstruments.LicenseManagement.NilmCompatibility
@@ -368,6 +369,316 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
         public ICheckoutResults Create(INilmCompatibilityServiceClientAdapter nilmCompatibilityServiceClientAdapter, string resultsId)
         {
             return new CheckoutResults(nilmCompatibilityServiceClientAdapter, resultsId);
+        }
+    }
+    /// <summary>
+    /// Starts the compatibility service found through the registry, reads the port that it writes
+    /// to its address file, and forwards every call to it over a loopback gRPC channel.
+    /// </summary>
+    [System.Runtime.Versioning.SupportedOSPlatform(PlatformConstants.Windows)]
+    public sealed class NilmCompatibilityClient : ILicenseClient
+    {
+        internal const string ServiceRegistryKey = @"SOFTWARE\National Instruments\License Manager\NilmCompatibility";
+        internal const string ServiceExecutableValue = "ServicePath";
+        private static readonly TimeSpan AddressFileTimeout = TimeSpan.FromSeconds(30);
+
+        private readonly IRegistryKeyAdapterFactory _registryKeyAdapterFactory;
+        private readonly IFileAdapter _fileAdapter;
+        private readonly IProcessAdapterFactory _processAdapterFactory;
+        private readonly IProcessGroupFactory _processGroupFactory;
+        private readonly IFileStreamAdapterFactory _fileStreamAdapterFactory;
+        private readonly IStreamReaderAdapterFactory _streamReaderAdapterFactory;
+        private readonly INilmCompatibilityServiceClientAdapterFactory _serviceClientAdapterFactory;
+        private readonly ICheckoutResultsFactory _checkoutResultsFactory;
+
+        private IProcessGroup _processGroup;
+        private GrpcChannel _channel;
+        private INilmCompatibilityServiceClientAdapter _service;
+
+        public NilmCompatibilityClient()
+            : this(new RegistryKeyAdapterFactory(), new FileAdapter(), new ProcessAdapterFactory(), new ProcessGroupFactory(),
+                  new FileStreamAdapterFactory(), new StreamReaderAdapterFactory(), new NilmCompatibilityServiceClientAdapterFactory(),
+                  new CheckoutResultsFactory())
+        {
+        }
+
+        internal NilmCompatibilityClient(
+            IRegistryKeyAdapterFactory registryKeyAdapterFactory,
+            IFileAdapter fileAdapter,
+            IProcessAdapterFactory processAdapterFactory,
+            IProcessGroupFactory processGroupFactory,
+            IFileStreamAdapterFactory fileStreamAdapterFactory,
+            IStreamReaderAdapterFactory streamReaderAdapterFactory,
+            INilmCompatibilityServiceClientAdapterFactory serviceClientAdapterFactory,
+            ICheckoutResultsFactory checkoutResultsFactory)
+        {
+            _registryKeyAdapterFactory = registryKeyAdapterFactory;
+            _fileAdapter = fileAdapter;
+            _processAdapterFactory = processAdapterFactory;
+            _processGroupFactory = processGroupFactory;
+            _fileStreamAdapterFactory = fileStreamAdapterFactory;
+            _streamReaderAdapterFactory = streamReaderAdapterFactory;
+            _serviceClientAdapterFactory = serviceClientAdapterFactory;
+            _checkoutResultsFactory = checkoutResultsFactory;
+        }
+
+        public Task ConnectToServerAsync()
+        {
+            return Task.Run(ConnectToServer);
+        }
+
+        public void ConnectToServer()
+        {
+            string executable = FindServiceExecutable();
+            string addressFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NilmCompatibility-" + Guid.NewGuid().ToString("N") + ".address");
+
+            var process = _processAdapterFactory.Create(new System.Diagnostics.ProcessStartInfo(executable) { UseShellExecute = false });
+            process.StartInfo.ArgumentList.Add(addressFile);
+            _processGroup = _processGroupFactory.Create();
+            process.Start();
+            _processGroup.AddProcess(process.Handle);
+
+            string port = ReadServicePort(addressFile);
+            _channel = GrpcChannel.ForAddress("http://127.0.0.1:" + port);
+            _service = _serviceClientAdapterFactory.Create(_channel);
+        }
+
+        private string FindServiceExecutable()
+        {
+            using (var localMachine = _registryKeyAdapterFactory.CreateLocalMachine())
+            using (var key = localMachine.OpenSubKey(ServiceRegistryKey))
+            {
+                var executable = key?.GetValue(ServiceExecutableValue) as string;
+                if (string.IsNullOrEmpty(executable) || !_fileAdapter.Exists(executable))
+                {
+                    throw new System.IO.FileNotFoundException("The license compatibility service was not found.", executable);
+                }
+                return executable;
+            }
+        }
+
+        /// <summary>
+        /// The service writes its port to the file once it listens; until then the file is missing
+        /// or empty, and the read is tried again.
+        /// </summary>
+        private string ReadServicePort(string addressFile)
+        {
+            var deadline = DateTime.UtcNow + AddressFileTimeout;
+            while (true)
+            {
+                try
+                {
+                    using (var stream = _fileStreamAdapterFactory.Create(addressFile, System.IO.FileMode.Open, System.IO.FileAccess.Read,
+                        System.IO.FileShare.ReadWrite | System.IO.FileShare.Delete, 4096, System.IO.FileOptions.None))
+                    {
+                        stream.Seek(0, System.IO.SeekOrigin.Begin);
+                        using (var reader = _streamReaderAdapterFactory.Create(stream, leaveOpen: true))
+                        {
+                            string line = reader.ReadLine();
+                            if (!string.IsNullOrWhiteSpace(line))
+                            {
+                                return line.Trim();
+                            }
+                        }
+                    }
+                }
+                catch (System.IO.IOException) when (DateTime.UtcNow < deadline)
+                {
+                }
+                if (DateTime.UtcNow >= deadline)
+                {
+                    throw new TimeoutException("The license compatibility service did not report its address.");
+                }
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+        public async Task ShutdownServerAsync()
+        {
+            await _service.ShutdownAsync(new ShutdownRequest());
+        }
+
+        public void ShutdownServer()
+        {
+            _service.Shutdown(new ShutdownRequest());
+        }
+
+        public async Task<string> CreateSessionAsync()
+        {
+            return (await _service.CreateSessionAsync(new CreateSessionRequest())).SessionId;
+        }
+
+        public string CreateSession()
+        {
+            return _service.CreateSession(new CreateSessionRequest()).SessionId;
+        }
+
+        public async Task DeleteSessionAsync(string sessionId)
+        {
+            await _service.DeleteSessionAsync(new DeleteSessionRequest { SessionId = sessionId });
+        }
+
+        public void DeleteSession(string sessionId)
+        {
+            _service.DeleteSession(new DeleteSessionRequest { SessionId = sessionId });
+        }
+
+        public async Task<ICheckoutResults> CheckoutAsync(CheckoutRequest request)
+        {
+            return _checkoutResultsFactory.Create(_service, (await _service.CheckoutAsync(request)).Id);
+        }
+
+        public ICheckoutResults Checkout(CheckoutRequest request)
+        {
+            return _checkoutResultsFactory.Create(_service, _service.Checkout(request).Id);
+        }
+
+        public async Task<ICheckoutResults> CheckoutUsingServerProductAsync(CheckoutUsingServerProductRequest request)
+        {
+            return _checkoutResultsFactory.Create(_service, (await _service.CheckoutUsingServerProductAsync(request)).Id);
+        }
+
+        public ICheckoutResults CheckoutUsingServerProduct(CheckoutUsingServerProductRequest request)
+        {
+            return _checkoutResultsFactory.Create(_service, _service.CheckoutUsingServerProduct(request).Id);
+        }
+
+        public async Task CheckinAsync(CheckinRequest request)
+        {
+            await _service.CheckinAsync(request);
+        }
+
+        public void Checkin(CheckinRequest request)
+        {
+            _service.Checkin(request);
+        }
+
+        public async Task CheckinUsingServerProductAsync(CheckinUsingServerProductRequest request)
+        {
+            await _service.CheckinUsingServerProductAsync(request);
+        }
+
+        public void CheckinUsingServerProduct(CheckinUsingServerProductRequest request)
+        {
+            _service.CheckinUsingServerProduct(request);
+        }
+
+        public async Task<(ICheckoutResults, WizardResponse)> StartLicensingWizardAsync(StartLicensingWizardRequest request)
+        {
+            var response = await _service.StartLicensingWizardAsync(request);
+            return (_checkoutResultsFactory.Create(_service, response.CheckoutId), response.WizardResponse);
+        }
+
+        public (ICheckoutResults, WizardResponse) StartLicensingWizard(StartLicensingWizardRequest request)
+        {
+            var response = _service.StartLicensingWizard(request);
+            return (_checkoutResultsFactory.Create(_service, response.CheckoutId), response.WizardResponse);
+        }
+
+        public async Task<IsBlockedGuestResponse> IsBlockedGuestAsync(IsBlockedGuestRequest request)
+        {
+            return await _service.IsBlockedGuestAsync(request);
+        }
+
+        public IsBlockedGuestResponse IsBlockedGuest(IsBlockedGuestRequest request)
+        {
+            return _service.IsBlockedGuest(request);
+        }
+
+        public async Task<GetVlaPolicyValueResponse> GetVlaPolicyValueAsync(GetVlaPolicyValueRequest request)
+        {
+            return await _service.GetVlaPolicyValueAsync(request);
+        }
+
+        public GetVlaPolicyValueResponse GetVlaPolicyValue(GetVlaPolicyValueRequest request)
+        {
+            return _service.GetVlaPolicyValue(request);
+        }
+
+        public async Task<GetLicenseFileDirectoryResponse> GetLicenseFileDirectoryAsync(GetLicenseFileDirectoryRequest request)
+        {
+            return await _service.GetLicenseFileDirectoryAsync(request);
+        }
+
+        public GetLicenseFileDirectoryResponse GetLicenseFileDirectory(GetLicenseFileDirectoryRequest request)
+        {
+            return _service.GetLicenseFileDirectory(request);
+        }
+
+        public async Task<GetCurrentUserInfoResponse> GetCurrentUserInfoAsync(GetCurrentUserInfoRequest request)
+        {
+            return await _service.GetCurrentUserInfoAsync(request);
+        }
+
+        public GetCurrentUserInfoResponse GetCurrentUserInfo(GetCurrentUserInfoRequest request)
+        {
+            return _service.GetCurrentUserInfo(request);
+        }
+
+        public async Task<GetPackageInfoForComponentResponse> GetPackageInfoForComponentAsync(GetPackageInfoForComponentRequest request)
+        {
+            return await _service.GetPackageInfoForComponentAsync(request);
+        }
+
+        public GetPackageInfoForComponentResponse GetPackageInfoForComponent(GetPackageInfoForComponentRequest request)
+        {
+            return _service.GetPackageInfoForComponent(request);
+        }
+
+        public async Task<GetSerialNumberResponse> GetSerialNumberAsync(GetSerialNumberRequest request)
+        {
+            return await _service.GetSerialNumberAsync(request);
+        }
+
+        public GetSerialNumberResponse GetSerialNumber(GetSerialNumberRequest request)
+        {
+            return _service.GetSerialNumber(request);
+        }
+
+        public async Task<GetSerialNumberResponse> GetSerialNumberForServerCheckoutAsync(GetSerialNumberRequest request)
+        {
+            return await _service.GetSerialNumberForServerCheckoutAsync(request);
+        }
+
+        public GetSerialNumberResponse GetSerialNumberForServerCheckout(GetSerialNumberRequest request)
+        {
+            return _service.GetSerialNumberForServerCheckout(request);
+        }
+
+        public async Task<GetEntitlementLineIdResponse> GetEntitlementLineIdAsync(GetEntitlementLineIdRequest request)
+        {
+            return await _service.GetEntitlementLineIdAsync(request);
+        }
+
+        public GetEntitlementLineIdResponse GetEntitlementLineId(GetEntitlementLineIdRequest request)
+        {
+            return _service.GetEntitlementLineId(request);
+        }
+
+        public async Task<GetActivationCodeResponse> GetActivationCodeAsync(GetActivationCodeRequest request)
+        {
+            return await _service.GetActivationCodeAsync(request);
+        }
+
+        public GetActivationCodeResponse GetActivationCode(GetActivationCodeRequest request)
+        {
+            return _service.GetActivationCode(request);
+        }
+
+        public async Task<ReloadLicenseInformationResponse> ReloadLicenseInformationAsync(ReloadLicenseInformationRequest request)
+        {
+            return await _service.ReloadLicenseInformationAsync(request);
+        }
+
+        public ReloadLicenseInformationResponse ReloadLicenseInformation(ReloadLicenseInformationRequest request)
+        {
+            return _service.ReloadLicenseInformation(request);
+        }
+
+        public void Dispose()
+        {
+            _channel?.Dispose();
+            _processGroup?.Dispose();
         }
     }
 }
