@@ -615,7 +615,7 @@ namespace BrideNor
         {
             // The reply is the method handle followed by one byte that is 1 for a static method
             // and 0 otherwise.
-            m_dataBuffer.Alloc((uint)Marshal.SizeOf(typeof(IntPtr)));
+            m_dataBuffer.Alloc((uint)Marshal.SizeOf(typeof(IntPtr)) + sizeof(byte));
 
             // Reset position pointer
             ISolvoMexBufferWriter writer = new SolvoMexBufferWriter(m_dataBuffer);
@@ -752,7 +752,7 @@ namespace BrideNor
         /// </summary>
         public override void SerializeData()
         {
-            m_dataBuffer.Alloc((uint)Marshal.SizeOf(typeof(IntPtr)));
+            m_dataBuffer.Alloc((uint)Marshal.SizeOf(typeof(IntPtr)) + sizeof(byte));
             
             // Reset position pointer
             ISolvoMexBufferWriter writer = new SolvoMexBufferWriter(m_dataBuffer);
