@@ -437,7 +437,7 @@ namespace BrideNor
 
             // The type check is an exact match, so only a DNCoreObject_t descriptor itself
             // receives the native callback and session before serialization; subclasses do not.
-            if (typeof(DNCoreObject_t) == data.dataT.GetType())
+            if (typeof(DNCoreObject_t) == ((object)data.dataT).GetType())
             {
                 ((DNCoreObject_t)data.dataT).GetDNCoreObjectPtrCb = data.GetDNCoreObjectPtrCb;
                 ((DNCoreObject_t)data.dataT).m_pNativeSession = data.pNativeSession;
@@ -500,7 +500,7 @@ namespace BrideNor
             NIStdArray_t arrayT = (NIStdArray_t)data.dataT;
 
             NIStdType elemT = arrayT.GetElemType();
-            if (typeof(DNCoreObject_t) == elemT.GetType())
+            if (typeof(DNCoreObject_t) == ((object)elemT).GetType())
             {
                 ((DNCoreObject_t)elemT).GetDNCoreObjectPtrCb = data.GetDNCoreObjectPtrCb;
                 ((DNCoreObject_t)elemT).m_pNativeSession = data.pNativeSession;

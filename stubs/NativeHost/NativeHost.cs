@@ -5,10 +5,12 @@
 //
 // A line is: task (a DNCoreInteropTaskExecutor.TaskID name or number), request fields, then "->"
 // and the reply fields to print. Request fields: s:text (UTF-8 string), u8: i8: i16: u16: i32: u32:
-// i64: u64: f32: f64: p: (pointer), where p:$name uses a handle kept from an earlier reply.
+// i64: u64: f32: f64: p: (pointer), where p:$name uses a handle kept from an earlier reply, and
+// i16: also takes a task name.
 // Reply fields: s u8 i8 i16 u16 i32 u32 i64 u64 f32 f64 p; v (a type record and its value);
 // t (a type record); ti (a type-information record); name=field keeps the value as $name;
-// [ fields ] reads an Int32 count and then the fields that many times.
+// [ fields ] reads an Int32 count and then the fields that many times; [ $name fields ] takes the
+// count from a kept value.
 // "callback-reply <request fields>" sets what the host answers to event callbacks.
 using System;
 using System.Collections.Generic;
@@ -205,7 +207,7 @@ public sealed unsafe class NativeHost
                 case "s": var bytes = Encoding.UTF8.GetBytes(text); writer.Write((uint)bytes.Length); writer.Write(bytes); break;
                 case "u8": writer.Write(byte.Parse(text)); break;
                 case "i8": writer.Write(sbyte.Parse(text)); break;
-                case "i16": writer.Write(short.Parse(text)); break;
+                case "i16": writer.Write(short.TryParse(text, out short n) ? n : (short)Enum.Parse<DNCoreInteropTaskExecutor.TaskID>(text)); break;
                 case "u16": writer.Write(ushort.Parse(text)); break;
                 case "i32": writer.Write(int.Parse(text)); break;
                 case "u32": writer.Write(uint.Parse(text)); break;
@@ -230,10 +232,11 @@ public sealed unsafe class NativeHost
             {
                 int close = i, depth = 0;
                 do { depth += tokens[close] == "[" ? 1 : tokens[close] == "]" ? -1 : 0; close++; } while (depth > 0);
-                int count = reader.ReadInt32();
+                bool counted = tokens[i + 1].StartsWith('$');
+                int count = counted ? int.Parse(Variables[tokens[i + 1][1..]]) : reader.ReadInt32();
                 output.Add($"count={count}");
                 for (int n = 0; n < count; n++)
-                    Decode(reader, tokens, output, i + 1, close - 1);
+                    Decode(reader, tokens, output, counted ? i + 2 : i + 1, close - 1);
                 i = close - 1;
                 continue;
             }

@@ -42,7 +42,7 @@ namespace BrideNor.Sample
         {
             Total += value;
             int total = Total;
-            int answer = Changed?.Invoke(Name, value, ref total) ?? 0;
+            int answer = Changed?.Invoke(Name, value, ref total) ?? total;
             Total = total;
             return answer;
         }
@@ -63,6 +63,8 @@ namespace BrideNor.Sample
         public static void Double(ref int value) => value *= 2;
 
         public static int[,] Grid(int rows, int columns) => new int[rows, columns];
+
+        public static Color[] Palette(Color[] colors) => colors;
 
         public static Color Next(Color color) => color == Color.Blue ? Color.Red : (Color)((int)color * 2);
 
