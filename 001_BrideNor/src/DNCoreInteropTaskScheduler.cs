@@ -228,11 +228,11 @@ namespace BrideNor
         {
             OutOfProcessDNCoreSession session = m_session;
             if (session != null) {
-                // The reader is created before the check so that the message is read from the
-                // position just after the code, assuming the native side lays it out that way.
+                // The native side writes the code and then the message.
                 SolvoMexBufferReader errReader = new SolvoMexBufferReader(session.m_managedToNativeErrorBuffer);
                 if(error != PriviDorError.kNoError)
                 {
+                    errReader.Skip32();
                     string errString = errReader.ReadUTF8String();
                     // The throw comes before Free, so on failure the error buffer is left
                     // allocated.
@@ -342,10 +342,10 @@ namespace BrideNor
                     // On success the same object is reopened on the buffer the native side names,
                     // so the caller reads results through its original reference.
                     dataBuffer.Open(name, size);
-                } else {
-                    throw new Exception("Error occurred while scheduling task");
                 }
             }
+            // Throws the native side's code and message, or frees the error buffer on success.
+            DeserializeErrorMessageAndThrowError(err);
         }
 
         //--------------------------------------------------------------------------

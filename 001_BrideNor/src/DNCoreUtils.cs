@@ -218,9 +218,7 @@ namespace BrideNor
         {
             uint size = 0;
             size += sizeof(int);                                            //length of eventID
-            // Counts UTF-16 characters, so it matches the encoded byte count only while the ID is
-            // plain ASCII.
-            size += (uint)eventID.Length;                                   //eventID
+            size += SolvoMexBufferAccessor.GetSerializedUTF8StrSize(eventID); //eventID with its own byte count
             size += sizeof(int);                                            //paramTypes.length;
             NIStdType[] paramTypeNIStdTypes = new NIStdType[paramTypes.Length];
             for (int p = 0; p < paramTypes.Length; p++)                       //We need converted NIStdType of params to calculate the correct size

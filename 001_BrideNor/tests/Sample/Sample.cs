@@ -16,9 +16,11 @@ namespace BrideNor.Sample
 
     public delegate int ChangedHandler(string name, int value, ref int total);
 
+    public delegate void CreatedHandler(string name);
+
     public class Counter : ICounter
     {
-        public static event Action<string> Created;
+        public static event CreatedHandler Created;
 
         public event ChangedHandler Changed;
 
