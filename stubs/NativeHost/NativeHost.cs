@@ -170,6 +170,10 @@ public sealed unsafe class NativeHost
                 uint count = eventData.ReadUInt32();
                 for (int i = 0; i < count; i++)
                     values.Add(ReadValue(eventData, ReadType(eventData)));
+                // The event record follows: flags, parameter count, optional count, then its name,
+                // which ends the data.
+                eventData.ReadBytes(12);
+                ReadString(eventData);
                 lock (Callbacks)
                     Callbacks.Add($"callback {eventId}: {string.Join(", ", values)}");
                 Console.WriteLine(Callbacks.Last());
