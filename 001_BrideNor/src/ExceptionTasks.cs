@@ -490,7 +490,7 @@ namespace BrideNor
         /// <param name="paramTypes">[IN] An array of NIStdType objects that describe the params and parameter types for the method(s)</param>
         /// <param name="paramFlags">
         /// [IN] An array of paramater flags that match to the paramTypes array in order.  The flags have the following meaning:
-        ///     See the class <see cref="BrideNor.DNParamFlags"/> for a description of the values here.
+        ///     See the class <see cref="BrideNor.ParameterFlags"/> for a description of the values here.
         /// </param>
         /// <param name="meth">[OUT] A reference to a MethodInformation object.</param>
         /// <returns>0 Success, nonzero Failure</returns>
