@@ -36,7 +36,7 @@ public sealed unsafe class NativeHost
 
     public Dictionary<string, string> Variables { get; } = new();
     public List<string> Callbacks { get; } = new();
-    public string CallbackReply { get; set; } = "";
+    private List<string> m_callbackReply = new();
 
     private static NIEventWaitHandle NewEvent() => new(Guid.NewGuid().ToString());
 
@@ -98,7 +98,7 @@ public sealed unsafe class NativeHost
             return "";
         if (tokens[0] == "callback-reply")
         {
-            CallbackReply = string.Join(" ", tokens.Skip(1).Select(t => t.Contains(' ') ? t.Replace(":", ":\"") + "\"" : t));
+            m_callbackReply = tokens.Skip(1).ToList();
             return "callback reply set";
         }
         int arrow = tokens.IndexOf("->");
@@ -178,7 +178,7 @@ public sealed unsafe class NativeHost
                     Callbacks.Add($"callback {eventId}: {string.Join(", ", values)}");
                 Console.WriteLine(Callbacks.Last());
 
-                byte[] answer = Encode(Regex.Matches(CallbackReply, "\"[^\"]*\"|[^\\s\"]+(\"[^\"]*\")?").Select(m => m.Value.Replace("\"", "")));
+                byte[] answer = Encode(m_callbackReply);
                 var reply = new OutOfProcessInteropBuffer();
                 reply.Alloc((uint)Math.Max(answer.Length, 4));
                 Marshal.Copy(answer, 0, reply.GetHandle(), answer.Length);
