@@ -37,29 +37,37 @@ public class ReporterDialogTests
     private sealed class FakeProcessStrategy : IProcessStrategy
     {
         public bool UseShellExecute { get; set; }
-        public string? Started;
+        public string Started;
         public void StartProcess(string fileName) => Started = fileName;
     }
 
     [Fact]
     public void ViewModelFormatsTheTextsAndShowsUnknownForBlanks()
     {
-        Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
-        var filled = new ErrorReporterDialogViewModel(new CommandLineParameters
+        var culture = Thread.CurrentThread.CurrentUICulture;
+        try
         {
-            ProductName = "DevMgr", ProductVersion = "1.2", ReportIdentifier = "42", ReportName = "crash", ReportDirectory = "/r"
-        }, new FakeProcessStrategy());
-        Assert.Equal("DevMgr encountered a problem and created an error report.", filled.ContentText);
-        Assert.Equal("Version: 1.2", filled.ProductVersion);
-        Assert.Equal("Report ID: 42", filled.ReportIdentifier);
-        Assert.Equal("Report name: crash", filled.ReportName);
-        Assert.Equal("/r", filled.ReportDirectory);
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
+            var filled = new ErrorReporterDialogViewModel(new CommandLineParameters
+            {
+                ProductName = "DevMgr", ProductVersion = "1.2", ReportIdentifier = "42", ReportName = "crash", ReportDirectory = "/r"
+            }, new FakeProcessStrategy());
+            Assert.Equal("DevMgr encountered a problem and created an error report.", filled.ContentText);
+            Assert.Equal("Version: 1.2", filled.ProductVersion);
+            Assert.Equal("Report ID: 42", filled.ReportIdentifier);
+            Assert.Equal("Report name: crash", filled.ReportName);
+            Assert.Equal("/r", filled.ReportDirectory);
 
-        var blank = new ErrorReporterDialogViewModel(new CommandLineParameters { ProductName = " " }, new FakeProcessStrategy());
-        Assert.StartsWith("An unknown product", blank.ContentText);
-        Assert.Equal("Version: Unknown", blank.ProductVersion);
-        Assert.Equal("Report name: Unknown", blank.ReportName);
-        Assert.Equal(string.Empty, blank.ReportDirectory);
+            var blank = new ErrorReporterDialogViewModel(new CommandLineParameters { ProductName = " " }, new FakeProcessStrategy());
+            Assert.StartsWith("An unknown product", blank.ContentText);
+            Assert.Equal("Version: Unknown", blank.ProductVersion);
+            Assert.Equal("Report name: Unknown", blank.ReportName);
+            Assert.Equal(string.Empty, blank.ReportDirectory);
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentUICulture = culture;
+        }
     }
 
     [Fact]
@@ -73,7 +81,7 @@ public class ReporterDialogTests
 
     private sealed class FakeParser : ICommandLineParser
     {
-        public string[]? Args;
+        public string[] Args;
         public CommandLineParameters ProcessCommandLine(string[] args)
         {
             Args = args;
