@@ -200,12 +200,14 @@ namespace BrideNor
             generator.Emit(System.Reflection.Emit.OpCodes.Ldstr, m_eventID);
             Logger.Instance.DebugInfo("[RegisterEvent_ILGen] Loaded eventID: {0}", m_eventID);
 
-            // Ldtoken followed by GetMethodFromHandle rebuilds the delegate's Invoke MethodInfo at
-            // call time without capturing a runtime object in the IL. The cast is there because
-            // GetMethodFromHandle returns MethodBase.
+            // Ldtoken of the method and of its declaring type, followed by GetMethodFromHandle,
+            // rebuilds the delegate's Invoke MethodInfo at call time without capturing a runtime
+            // object in the IL; the type handle is what lets this work for generic delegate types.
+            // The cast is there because GetMethodFromHandle returns MethodBase.
             generator.Emit(System.Reflection.Emit.OpCodes.Ldtoken, m_methodInfo);
+            generator.Emit(System.Reflection.Emit.OpCodes.Ldtoken, m_methodInfo.DeclaringType);
 
-            MethodInfo getMethodFromHandle = typeof(System.Reflection.MethodBase).GetMethod("GetMethodFromHandle", new Type[] { typeof(System.RuntimeMethodHandle) });
+            MethodInfo getMethodFromHandle = typeof(System.Reflection.MethodBase).GetMethod("GetMethodFromHandle", new Type[] { typeof(System.RuntimeMethodHandle), typeof(System.RuntimeTypeHandle) });
 
             
             generator.EmitCall(System.Reflection.Emit.OpCodes.Call, getMethodFromHandle, null);

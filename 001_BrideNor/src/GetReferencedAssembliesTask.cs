@@ -36,7 +36,7 @@ namespace BrideNor
                     using (AssemblyLoader assemblyLoader = new AssemblyLoader())
                     {
                         // References are also looked for in the folder of the requested assembly.
-                        assemblyLoader.DependentSearchPaths.Add(Path.GetDirectoryName(m_assmPath));
+                        assemblyLoader.DependentSearchPaths.Add(Path.GetDirectoryName(assm.Location));
 
                         for (int i = 0; i < assemblies.Length; i++)
                         {

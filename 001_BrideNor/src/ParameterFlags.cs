@@ -17,7 +17,7 @@ namespace BrideNor
         public const Int32 None = 0;
         public const Int32 IsIn = kParamIn, INPUT = kParamIn;
         public const Int32 IsOut = kParamOut, OUTPUT = kParamOut;
-        public const Int32 RETURN_PARAM = kParamRetVal, RETURN = kParamRetVal;
+        public const Int32 RETURN_PARAM = kParamRetVal;
         public const Int32 IsOptional = kParamOpt, OPTIONAL = kParamOpt;
         public const Int32 HasInitData = kParamCopyOut;
         public const Int32 HAS_TYPE_INFO = kParamHasTypeInfo;

@@ -31,7 +31,7 @@ public class HostInvocationTests
         Assert.Equal("6 count=2 0 [3: 1, 2, 3] 1 3", Call("Sum", "u32:2 i16:18 i32:1 i16:5 i32:1 i16:5 i32:2", "u8:1 i32:1 i32:3 i32:1 i32:2 i32:3 u8:0"));
         Assert.Equal("void count=1 0 42", Call("Double", "u32:1 i16:5 i32:3", "u8:1 i32:21"));
         Assert.Equal("[2x3: 0, 0, 0, 0, 0, 0] count=0", Call("Grid", "u32:2 i16:5 i32:1 i16:5 i32:1", "u8:1 i32:2 u8:1 i32:3"));
-        Assert.Equal("4 count=0", Call("Next", "u32:1 i16:32 p:$color u32:4 i32:1", "u8:1 i32:2"));
+        Assert.Equal("4 count=0", Call("Next", "u32:1 i16:32 p:$color i32:1", "u8:1 i32:2"));
         Assert.Equal("Counter:BrideNor.Sample.Counter count=0", Call("Describe", "u32:1 i16:23 p:$counter i32:1", "u8:1 p:$instance"));
         Assert.Equal("null count=0", Call("Describe", "u32:1 i16:23 p:$counter i32:1", "u8:0"));
         Assert.StartsWith("error 12: ", Call("Fail", "u32:0", "", "$instance"));

@@ -16,7 +16,7 @@ public class HostMemberTests
     {
         Assert.EndsWith(" 1", Load());
         Assert.Equal("0 0", Host.Run("kGetType p:$asm s:BrideNor.Sample.Missing -> p u8"));
-        Assert.StartsWith("count=6 ", Host.Run("kGetExportedTypes i16:kGetExportedTypes p:$asm -> [ p ]"));
+        Assert.StartsWith("count=5 ", Host.Run("kGetExportedTypes i16:kGetExportedTypes p:$asm -> [ p ]"));
         Assert.StartsWith("count=2 ", Host.Run("kGetCtors i16:kGetCtors p:$counter -> [ p ]"));
         Assert.StartsWith("count=4 ", Host.Run("kGetProps i16:kGetProps p:$counter -> [ p ]"));
         Assert.StartsWith("count=2 ", Host.Run("kGetEvents i16:kGetEvents p:$counter -> [ p ]"));
@@ -39,7 +39,7 @@ public class HostMemberTests
     public void ReflectionRecordsAndTypeTests()
     {
         Load();
-        Host.Run("kGetMeth p:$counter s:Palette u32:1 i16:18 i32:1 i16:32 p:$color u32:4 i32:1 -> palette=p u8");
+        Host.Run("kGetMeth p:$counter s:Palette u32:1 i16:18 i32:1 i16:32 p:$color i32:1 -> palette=p u8");
         Host.Run("kGetEvent p:$counter s:Changed -> changed=p u8");
         Host.Run("kGetProp p:$counter s:Color -> colorProp=p u8");
         Host.Run("kGetCtor p:$counter u32:1 i16:16 i32:1 -> ctor=p");

@@ -65,6 +65,7 @@ public class HostSessionTests
         Assert.StartsWith("BrideNor.Sample, Version=1.0.0.0", Host.Run("kReflectAssm p:$byName -> s s"));
         Assert.Contains("BrideNor.Sample, Version=1.0.0.0", Host.Run("kEnumerateAssemblies -> [ s s ]"));
         Assert.Contains("System.Runtime, Version=", Host.Run($"kGetReferencedAssemblies s: s:{Host.SamplePath} -> [ s s ]"));
+        Assert.Contains("System.Runtime, Version=", Host.Run("kGetReferencedAssemblies s:BrideNor.Sample s: -> [ s s ]"));
     }
 
     [Fact]

@@ -16,11 +16,9 @@ namespace BrideNor.Sample
 
     public delegate int ChangedHandler(string name, int value, ref int total);
 
-    public delegate void CreatedHandler(string name);
-
     public class Counter : ICounter
     {
-        public static event CreatedHandler Created;
+        public static event Action<string> Created;
 
         public event ChangedHandler Changed;
 
