@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.Versioning;
+using System.Threading;
 using System.Threading.Tasks;
 using Google.Protobuf.Collections;
 using Grpc.Core;
@@ -375,7 +379,7 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
     /// Starts the compatibility service found through the registry, reads the port that it writes
     /// to its address file, and forwards every call to it over a loopback gRPC channel.
     /// </summary>
-    [System.Runtime.Versioning.SupportedOSPlatform(PlatformConstants.Windows)]
+    [SupportedOSPlatform(PlatformConstants.Windows)]
     public sealed class NilmCompatibilityClient : ILicenseClient
     {
         internal const string ServiceRegistryKey = @"SOFTWARE\National Instruments\License Manager\NilmCompatibility";
@@ -430,15 +434,16 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
         public void ConnectToServer()
         {
             string executable = FindServiceExecutable();
-            string addressFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NilmCompatibility-" + Guid.NewGuid().ToString("N") + ".address");
+            string addressFile = Path.Combine(Path.GetTempPath(), "NilmCompatibility-" + Guid.NewGuid().ToString("N") + ".address");
 
-            var process = _processAdapterFactory.Create(new System.Diagnostics.ProcessStartInfo(executable) { UseShellExecute = false });
+            var process = _processAdapterFactory.Create(new ProcessStartInfo(executable) { UseShellExecute = false });
             process.StartInfo.ArgumentList.Add(addressFile);
             _processGroup = _processGroupFactory.Create();
             process.Start();
             _processGroup.AddProcess(process.Handle);
 
             string port = ReadServicePort(addressFile);
+            File.Delete(addressFile);
             _channel = GrpcChannel.ForAddress("http://127.0.0.1:" + port);
             _service = _serviceClientAdapterFactory.Create(_channel);
         }
@@ -451,7 +456,7 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
                 var executable = key?.GetValue(ServiceExecutableValue) as string;
                 if (string.IsNullOrEmpty(executable) || !_fileAdapter.Exists(executable))
                 {
-                    throw new System.IO.FileNotFoundException("The license compatibility service was not found.", executable);
+                    throw new FileNotFoundException("The license compatibility service was not found.", executable);
                 }
                 return executable;
             }
@@ -468,10 +473,10 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
             {
                 try
                 {
-                    using (var stream = _fileStreamAdapterFactory.Create(addressFile, System.IO.FileMode.Open, System.IO.FileAccess.Read,
-                        System.IO.FileShare.ReadWrite | System.IO.FileShare.Delete, 4096, System.IO.FileOptions.None))
+                    using (var stream = _fileStreamAdapterFactory.Create(addressFile, FileMode.Open, FileAccess.Read,
+                        FileShare.ReadWrite | FileShare.Delete, 4096, FileOptions.None))
                     {
-                        stream.Seek(0, System.IO.SeekOrigin.Begin);
+                        stream.Seek(0, SeekOrigin.Begin);
                         using (var reader = _streamReaderAdapterFactory.Create(stream, leaveOpen: true))
                         {
                             string line = reader.ReadLine();
@@ -482,14 +487,14 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
                         }
                     }
                 }
-                catch (System.IO.IOException) when (DateTime.UtcNow < deadline)
+                catch (IOException)
                 {
                 }
                 if (DateTime.UtcNow >= deadline)
                 {
                     throw new TimeoutException("The license compatibility service did not report its address.");
                 }
-                System.Threading.Thread.Sleep(100);
+                Thread.Sleep(100);
             }
         }
 

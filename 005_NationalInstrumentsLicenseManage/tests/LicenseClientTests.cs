@@ -75,7 +75,7 @@ public class LicenseClientTests(LicenseServiceFixture service) : IClassFixture<L
     }
 
     [Fact]
-    public void PlainQueriesAnswerFromTheRequest()
+    public void PlainQueriesGetTheStandInsFixedAnswers()
     {
         string session = service.Client.CreateSession();
         Assert.False(service.Client.GetSerialNumber(new GetSerialNumberRequest { LicenseName = "Feature.A", Version = "1.0" }).IsSerialNumberFound);

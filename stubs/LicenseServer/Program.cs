@@ -1,6 +1,7 @@
 // Stand-in for the licence compatibility service that NilmCompatibilityClient starts. It listens
-// on a free loopback port, writes that port to the file named by its one argument, and answers the
-// client's calls from what they carry. As a licence server's stand-in it refuses every checkout.
+// on a free loopback port, writes that port to the file named by its one argument, keeps sessions
+// and answers the plain queries with fixed values. As a licence server's stand-in it refuses every
+// checkout.
 using System.Collections.Concurrent;
 using Grpc.Core;
 using Microsoft.AspNetCore.Hosting.Server;
