@@ -20,6 +20,7 @@ namespace BrideNor
 
         private static List<string> _searchPaths = new List<string>();
         private List<string> _dependentSearchPaths = null;
+        private static bool _resolvingAttached = false;
         private static String GetAssemblyShortName(String assemblyName, String assemblyPath)
         {
             String shortAssemblyName;
@@ -29,7 +30,7 @@ namespace BrideNor
             }
             else
             {
-                shortAssemblyName = assemblyPath.Split('\\').Last().Split('.')[0];
+                shortAssemblyName = Path.GetFileNameWithoutExtension(assemblyPath.Split('\\').Last());
 
             }
             return shortAssemblyName;
@@ -196,23 +197,29 @@ namespace BrideNor
 
                 // Step 4 : Using resolving
                 // DLLImportSearchPath , AssemblyDependencyResolver
-                AssemblyLoadContext.Default.Resolving += (context, name) =>
+                // Attached once; each later call would otherwise add another handler that runs on
+                // every failed resolution.
+                if (!_resolvingAttached)
                 {
-                    // Runs only when the default context cannot resolve a name, so dependencies of
-                    // assemblies loaded later can also be found through the shared search paths.
-                    // Returning null leaves the name to other handlers or to the normal load
-                    // failure.
-                    foreach (var searchPath in AssemblyLoader.SearchPaths)
+                    _resolvingAttached = true;
+                    AssemblyLoadContext.Default.Resolving += (context, name) =>
                     {
-                        var resolver = new AssemblyDependencyResolver(searchPath);
-                        var assemblyPath = resolver.ResolveAssemblyToPath(name);
-                        if (assemblyPath != null)
+                        // Runs only when the default context cannot resolve a name, so dependencies of
+                        // assemblies loaded later can also be found through the shared search paths.
+                        // Returning null leaves the name to other handlers or to the normal load
+                        // failure.
+                        foreach (var searchPath in AssemblyLoader.SearchPaths)
                         {
-                            return AssemblyLoadContext.Default.LoadFromAssemblyPath(assemblyPath);
+                            var resolver = new AssemblyDependencyResolver(searchPath);
+                            var assemblyPath = resolver.ResolveAssemblyToPath(name);
+                            if (assemblyPath != null)
+                            {
+                                return AssemblyLoadContext.Default.LoadFromAssemblyPath(assemblyPath);
+                            }
                         }
-                    }
-                    return null;
-                };
+                        return null;
+                    };
+                }
                 // Step 5 : Load by FQ Name
                 errorStringInner = "";
                 assmLoaded = _LoadAssemblyByFQName(assemblyName, out errorStringInner);

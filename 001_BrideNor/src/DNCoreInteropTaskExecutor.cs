@@ -335,10 +335,13 @@ namespace BrideNor
             {
                 // Releasing the task instance is the first thing we want to do since we are now servicing the next.
                 IntPtr pPrevTaskInstance = DeserializeCompletedTaskRefnum();
-                // Zero means no task has completed yet, as on the first call.
+                // Zero means no task is held, as on the first call or after a failed one.
                 if (pPrevTaskInstance != IntPtr.Zero)
                 {
                     ReleaseTaskInstance(pPrevTaskInstance);
+                    // Cleared so a task that throws before its own handle is written does not
+                    // leave the freed one for the next call to free again.
+                    SerializeCompletedTaskRefnum(IntPtr.Zero);
                 }
 
 #region PrePro

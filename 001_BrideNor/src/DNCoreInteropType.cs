@@ -258,7 +258,9 @@ namespace BrideNor
 
                 case NIStdType.ID.kArray:
                     NIStdArray_t arrayStdType = (NIStdArray_t)stdType;
-                    return TypeFromNIStdType(arrayStdType.GetElemType()).MakeArrayType((int)arrayStdType.GetNumDims());
+                    if (arrayStdType.GetNumDims() > 1)
+                        return TypeFromNIStdType(arrayStdType.GetElemType()).MakeArrayType((int)arrayStdType.GetNumDims());
+                    return TypeFromNIStdType(arrayStdType.GetElemType()).MakeArrayType();
 
                 case (NIStdType.ID)DNCoreInteropType.ID.kDNCoreObject:
                     return ((DNCoreObject_t)stdType).m_type;

@@ -327,7 +327,7 @@ namespace BrideNor
             uint len;
             stringSDI.GetLength(pStr, out len);
 
-            return Marshal.PtrToStringAnsi(pStr);
+            return Marshal.PtrToStringAnsi(pStr, (int)len);
         }
 
         public static ICustomMarshaler GetInstance(string pstrCookie)

@@ -223,7 +223,7 @@ namespace BrideNor
             NIStdType[] paramTypeNIStdTypes = new NIStdType[paramTypes.Length];
             for (int p = 0; p < paramTypes.Length; p++)                       //We need converted NIStdType of params to calculate the correct size
             {
-                paramTypeNIStdTypes[p] = DNCoreInteropType.NIStdTypeFromType(paramTypes[p]);
+                paramTypeNIStdTypes[p] = DNCoreInteropType.NIStdTypeFromType(paramTypes[p].IsByRef ? paramTypes[p].GetElementType() : paramTypes[p]);
             }
             TypeSerializationSizeVisitor typeSizeVisitor = new TypeSerializationSizeVisitor(session);
             for(int p = 0;p<paramTypes.Length;p++)

@@ -49,7 +49,7 @@ namespace BrideNor
             {
                 return PriviDorInternalError.kAmbiguousMatchError;
             }
-            if (e is System.MemberAccessException)
+            if (e is System.MemberAccessException and not System.MethodAccessException)
             {
                 return PriviDorInternalError.kMemberAccessError;
             }

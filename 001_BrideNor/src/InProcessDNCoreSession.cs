@@ -8,14 +8,14 @@ namespace BrideNor
         private static InProcessDNCoreSession m_instance = null;
 
         /// <summary>
-        /// Lazily creates the instance; the check is not synchronized, so first use from two
-        /// threads could build two.
+        /// Lazily creates the instance; when two threads race on first use, the first instance
+        /// stored is the one both get.
         /// </summary>
         public static InProcessDNCoreSession GetInstance()
         {
             if (m_instance == null)
             {
-                m_instance = new InProcessDNCoreSession();
+                System.Threading.Interlocked.CompareExchange(ref m_instance, new InProcessDNCoreSession(), null);
             }
 
             return m_instance;

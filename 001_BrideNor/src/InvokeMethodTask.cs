@@ -93,11 +93,11 @@ namespace BrideNor
                     // element type sent back matches the signature.
                     t = retType;
                 }
-                else if (!retType.IsValueType && retType.IsAssignableFrom(t))
+                else if (!retType.IsValueType && !t.IsValueType && retType.IsAssignableFrom(t))
                 {
-                    // For reference types the declared type is kept whenever the result fits it,
-                    // e.g. a method declared to return a base class reports that base class, not
-                    // the derived runtime class.
+                    // For reference types the declared type is kept whenever a reference-typed
+                    // result fits it, e.g. a method declared to return a base class reports that
+                    // base class, not the derived runtime class.
                     t = retType;
                 }
                 m_retT = DNCoreInteropType.NIStdTypeFromType(t);

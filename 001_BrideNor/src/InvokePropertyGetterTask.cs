@@ -75,10 +75,11 @@ namespace BrideNor
                 {
                     dataT = t;
                 }
-                else if (!t.IsValueType && t.IsAssignableFrom(dataT))
+                else if (!t.IsValueType && !dataT.IsValueType && t.IsAssignableFrom(dataT))
                 {
-                    // A reference-typed member reports its declared type when the value fits it,
-                    // so a Stream property holding a FileStream reports Stream.
+                    // A reference-typed member reports its declared type when a reference-typed
+                    // value fits it, so a Stream property holding a FileStream reports Stream,
+                    // while an object property holding a boxed int reports int.
                     dataT = t;
                 }
                 m_retT = DNCoreInteropType.NIStdTypeFromType(dataT);

@@ -52,6 +52,13 @@ public class HostInvocationTests
         Assert.Equal("7", Host.Run("kInvokePropGet p:$instances p:0 -> v"));
         Assert.StartsWith("error ", Host.Run("kInvokePropGet p:$name p:0 -> v"));
 
+        // An object-typed member holding a boxed int reports the int.
+        Host.Run("kGetProp p:$counter s:Tag -> tag=p u8");
+        Host.Run("kGetMeth p:$counter s:get_Tag u32:0 -> getTag=p u8");
+        Assert.Equal("0", Host.Run("kInvokePropSet p:$tag p:$instance i16:5 i32:7 -> i32"));
+        Assert.Equal("7", Host.Run("kInvokePropGet p:$tag p:$instance -> v"));
+        Assert.Equal("7 count=0", Host.Run("kInvokeMeth p:$getTag p:$instance -> v [ i32 v ]"));
+
         Host.Run("kCreateBoxedValue i16:16 s:boxed -> box=p p");
         Assert.Equal("boxed", Host.Run("kResolveBoxedValue p:$box -> v"));
     }

@@ -18,7 +18,7 @@ public class HostMemberTests
         Assert.Equal("0 0", Host.Run("kGetType p:$asm s:BrideNor.Sample.Missing -> p u8"));
         Assert.StartsWith("count=5 ", Host.Run("kGetExportedTypes i16:kGetExportedTypes p:$asm -> [ p ]"));
         Assert.StartsWith("count=2 ", Host.Run("kGetCtors i16:kGetCtors p:$counter -> [ p ]"));
-        Assert.StartsWith("count=4 ", Host.Run("kGetProps i16:kGetProps p:$counter -> [ p ]"));
+        Assert.StartsWith("count=5 ", Host.Run("kGetProps i16:kGetProps p:$counter -> [ p ]"));
         Assert.StartsWith("count=2 ", Host.Run("kGetEvents i16:kGetEvents p:$counter -> [ p ]"));
         Assert.StartsWith("count=1 ", Host.Run("kGetMeths i16:kGetMeths p:$icounter -> [ p ]"));
         Assert.StartsWith("count=1 ", Host.Run("kGetProps i16:kGetProps p:$icounter -> [ p ]"));

@@ -58,9 +58,11 @@ public class HostSessionTests
         Assert.Equal("0", Host.Run($"kSetAssemblyLoaderSearchPaths u32:1 s:{Host.SampleFolder} -> i32"));
         string byName = Host.Run("kLoadAssm s:BrideNor.Sample s: -> byName=p s s");
         string byPath = Host.Run($"kLoadAssm s: s:{Host.SamplePath} -> byPath=p s s");
+        string byFileName = Host.Run("kLoadAssm s: s:/elsewhere/BrideNor.Sample.dll -> p s s");
 
         Assert.EndsWith("PublicKeyToken=null " + Host.SamplePath, byName);
         Assert.Equal(byName.Split(' ')[0][7..], Host.Shared.Variables["byPath"]);
+        Assert.EndsWith(" " + Host.SamplePath, byFileName);
         Assert.NotEqual("0", Host.Shared.Variables["byName"]);
         Assert.StartsWith("BrideNor.Sample, Version=1.0.0.0", Host.Run("kReflectAssm p:$byName -> s s"));
         Assert.Contains("BrideNor.Sample, Version=1.0.0.0", Host.Run("kEnumerateAssemblies -> [ s s ]"));

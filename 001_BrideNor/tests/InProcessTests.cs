@@ -17,5 +17,7 @@ public class InProcessTests
         Assert.Equal("Counter", type.Name);
         Assert.Null(missing);
         Assert.Null(none);
+        Assert.Equal(typeof(int[]), DNCoreInteropType.TypeFromNIStdType(DNCoreInteropType.NIStdTypeFromType(typeof(int[]))));
+        Assert.Equal(typeof(int[,]), DNCoreInteropType.TypeFromNIStdType(DNCoreInteropType.NIStdTypeFromType(typeof(int[,]))));
     }
 }

@@ -53,11 +53,11 @@ namespace NationalInstruments.ErrorReporting.ReporterDialog
 
         /// <summary>
         /// Only four fields feed the hash, so instances differing only in product name or version
-        /// share a hash.
+        /// share a hash. ReportDirectory is hashed ignoring case, as Equals compares it.
         /// </summary>
         public override int GetHashCode()
         {
-            return HashCode.Combine(ReportIdentifier, ReportName, ReportDirectory, CultureInfo);
+            return HashCode.Combine(ReportIdentifier, ReportName, StringComparer.InvariantCultureIgnoreCase.GetHashCode(ReportDirectory ?? string.Empty), CultureInfo);
         }
 
         public static bool operator ==(CommandLineParameters left, CommandLineParameters right)

@@ -19,7 +19,7 @@ namespace NationalInstruments.ErrorReporting.SettingsDialog
         {
             if (obj is CommandLineParameters other)
             {
-                if (Uninstalling == other.Uninstalling && InstallerLaunched == other.InstallerLaunched)
+                if (Uninstalling == other.Uninstalling && InstallerLaunched == other.InstallerLaunched && Silent == other.Silent)
                 {
                     // The default comparer treats two null cultures as equal, so two default
                     // values compare equal.
@@ -34,7 +34,7 @@ namespace NationalInstruments.ErrorReporting.SettingsDialog
         {
             // Hashes the same fields that Equals compares, so values that compare equal also hash
             // equal.
-            return HashCode.Combine(Uninstalling, InstallerLaunched, CultureInfo);
+            return HashCode.Combine(Uninstalling, InstallerLaunched, Silent, CultureInfo);
         }
 
         public static bool operator ==(CommandLineParameters left, CommandLineParameters right)

@@ -38,6 +38,8 @@ namespace BrideNor.Sample
 
         public Color Color { get; set; } = Color.Green;
 
+        public object Tag { get; set; }
+
         public int Add(int value)
         {
             Total += value;
