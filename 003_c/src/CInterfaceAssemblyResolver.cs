@@ -16,20 +16,20 @@ internal sealed class CInterfaceAssemblyResolver {
 	} // Path
 
 	public static System.Reflection.Assembly Resolver(
-		object __unnamed000,
+		object sender,
 		System.ResolveEventArgs args
 	) {
-		string text1;
+		string assemblyName;
 		System.Reflection.Assembly assembly = null;
 		try {
-			text1 = args.Name;
-			if (text1 != null && text1.Length != 0) {
-				text1 = text1.Trim();
-				string text2 = text1.ToLower(System.Globalization.CultureInfo.InvariantCulture);
-				string text3 = "nationalinstruments.labview250";
+			assemblyName = args.Name;
+			if (assemblyName != null && assemblyName.Length != 0) {
+				assemblyName = assemblyName.Trim();
+				string lowerName = assemblyName.ToLower(System.Globalization.CultureInfo.InvariantCulture);
+				string servedName = "nationalinstruments.labview250";
 				// Compares only the leading characters, ignoring case, so display names with
 				// version and culture suffixes still match.
-				if (string.Compare(text2, 0, "nationalinstruments.labview250", 0, text3.Length, true, System.Globalization.CultureInfo.InvariantCulture) == 0) {
+				if (string.Compare(lowerName, 0, servedName, 0, servedName.Length, true, System.Globalization.CultureInfo.InvariantCulture) == 0) {
 					assembly = System.Reflection.Assembly.LoadFrom(m_path);
 				}
 			}
@@ -43,9 +43,7 @@ internal sealed class CInterfaceAssemblyResolver {
 	static CInterfaceAssemblyResolver() {
 		m_path = null;
 		m_assemblyName = null;
-		System.AppDomain currentDomain = System.AppDomain.CurrentDomain;
-		System.ResolveEventHandler handler = new System.ResolveEventHandler(Resolver);
-		currentDomain.AssemblyResolve += handler;
+		System.AppDomain.CurrentDomain.AssemblyResolve += Resolver;
 	}
 }
 
