@@ -83,7 +83,7 @@ namespace NationalInstruments.ErrorReporting.ReporterDialog
                 // Ignore the error as will try alternative culture parameters.
             }
 
-            var commandLineParameters = new CommandLineParameters
+            return new CommandLineParameters
             {
                 ProductName = GetArgumentValue(args, ProductName),
                 ProductVersion = GetArgumentValue(args, ProductVersion),
@@ -92,7 +92,6 @@ namespace NationalInstruments.ErrorReporting.ReporterDialog
                 ReportDirectory = GetArgumentValue(args, ReportDirectory),
                 CultureInfo = GetCultureInfo(locale)
             };
-            return commandLineParameters;
         }
 
         private string? GetLangString(int key)
