@@ -65,7 +65,7 @@ namespace NationalInstruments.ErrorReporting.SettingsDialog
         /// </summary>
         public CommandLineParameters ProcessCommandLine(string[] args)
         {
-            var langString = (string)null;
+            string langString = null;
             var installerLaunched = false;
             var uninstalling = false;
             var silent = false;

@@ -73,8 +73,7 @@ namespace NationalInstruments.ErrorReporting.SettingsDialog
         private CommandLineParameters GetCommandLineParameters()
         {
             var arguments = Environment.GetCommandLineArgs();
-            var commandLineParameters = _commandLineParser.ProcessCommandLine(arguments);
-            return commandLineParameters;
+            return _commandLineParser.ProcessCommandLine(arguments);
         }
     }
 }

@@ -12,9 +12,8 @@ namespace NationalInstruments.ErrorReporting.SettingsDialog
 
         public override bool Equals(object obj)
         {
-            if(obj is ErrorReportingDialogResult)
+            if(obj is ErrorReportingDialogResult rhs)
             {
-                var rhs = (ErrorReportingDialogResult)obj;
                 return DialogSuccessful == rhs.DialogSuccessful && SelectedErrorReportingState == rhs.SelectedErrorReportingState;
             }
             return false;

@@ -17,14 +17,12 @@ namespace NationalInstruments.ErrorReporting.SettingsDialog
             };
             // Silent runs never show the window and report false, so the launcher ignores the
             // returned state.
-            var result = commandLineParameters.Silent ? (bool?)false : settingsDialog.ShowDialog();
-            var errorReportingDialogResult = new ErrorReportingDialogResult
+            var result = commandLineParameters.Silent ? false : settingsDialog.ShowDialog();
+            return new ErrorReportingDialogResult
             {
                 DialogSuccessful = result,
                 SelectedErrorReportingState = settingsDialogViewModel.ErrorReportingState
             };
-
-            return errorReportingDialogResult;
         }
     }
 }

@@ -9,8 +9,8 @@ namespace NationalInstruments.ErrorReporting.SettingsDialog.Properties
             get
             {
                 // Splits around the "{0}" placeholder; the header is the text before it.
-                var htmlDisplayHelpers = Resources.SETTINGS_URL_BODY.Split(new[] { "{0}" }, StringSplitOptions.None);
-                return htmlDisplayHelpers.Length > 0 ? htmlDisplayHelpers[0] : string.Empty;
+                var legalText = Resources.SETTINGS_URL_BODY.Split(new[] { "{0}" }, StringSplitOptions.None);
+                return legalText.Length > 0 ? legalText[0] : string.Empty;
             }
         }
 
@@ -18,10 +18,10 @@ namespace NationalInstruments.ErrorReporting.SettingsDialog.Properties
         {
             get
             {
-                var htmlDisplayHelpers = Resources.SETTINGS_URL_BODY.Split(new[] { "{0}" }, StringSplitOptions.None);
+                var legalText = Resources.SETTINGS_URL_BODY.Split(new[] { "{0}" }, StringSplitOptions.None);
                 // Empty when the placeholder is absent; text after a second placeholder is
                 // dropped.
-                return htmlDisplayHelpers.Length > 1 ? htmlDisplayHelpers[1] : string.Empty;
+                return legalText.Length > 1 ? legalText[1] : string.Empty;
             }
         }
 
