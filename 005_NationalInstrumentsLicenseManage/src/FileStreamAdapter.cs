@@ -19,9 +19,9 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
     public Stream InnerFileStream { get; set; }
 
     /// <inheritdoc />
-    public void Seek(long v, SeekOrigin begin)
+    public void Seek(long offset, SeekOrigin origin)
     {
-      InnerFileStream.Seek(v, begin);
+      InnerFileStream.Seek(offset, origin);
     }
 
     public void Dispose()

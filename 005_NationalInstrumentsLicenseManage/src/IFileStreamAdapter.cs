@@ -17,6 +17,6 @@ namespace NationalInstruments.LicenseManagement.NilmCompatibility
         /// <summary>
         /// Sets the position within the current stream.
         /// </summary>
-        void Seek(long v, SeekOrigin begin);
+        void Seek(long offset, SeekOrigin origin);
     }
 }
