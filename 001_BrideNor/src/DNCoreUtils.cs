@@ -49,7 +49,7 @@ namespace BrideNor
             size += SolvoMexBufferAccessor.GetSerializedUTF8StrSize(methInfo.MethName);
             foreach(var param in methInfo.ParamList)
             {
-                size += GetSeralizedSizeOfParamInfo(param, typeSizeVisitor);
+                size += GetSerializedSizeOfParamInfo(param, typeSizeVisitor);
             }
             return size;
         }
@@ -67,7 +67,7 @@ namespace BrideNor
             size += SolvoMexBufferAccessor.GetSerializedUTF8StrSize(eventInfo.EventName);
             foreach (var param in eventInfo.ParamList)
             {
-                size += GetSeralizedSizeOfParamInfo(param, typeSizeVisitor);
+                size += GetSerializedSizeOfParamInfo(param, typeSizeVisitor);
             }
             return size;
         }
@@ -80,7 +80,7 @@ namespace BrideNor
             return size;
         }
 
-        static uint GetSeralizedSizeOfParamInfo(ParamInfo paramInfo, TypeSerializationSizeVisitor typeSizeVisitor)
+        static uint GetSerializedSizeOfParamInfo(ParamInfo paramInfo, TypeSerializationSizeVisitor typeSizeVisitor)
         {
             uint size = 0;
             size += sizeof(uint); //Flags;

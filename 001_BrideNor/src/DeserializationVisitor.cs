@@ -63,7 +63,7 @@ namespace BrideNor
             m_data = m_dataBufferReader.ReadFloat32();
         }
 
-        public override void Visit(NIStdFloat64_t stdFloet64T)
+        public override void Visit(NIStdFloat64_t stdFloat64T)
         {
             m_data = m_dataBufferReader.ReadFloat64();
         }

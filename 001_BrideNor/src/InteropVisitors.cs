@@ -50,9 +50,9 @@ namespace BrideNor
         public abstract void Visit(NIStdUInt32_t stdUInt32T);
         public abstract void Visit(NIStdInt64_t stdInt64T);
         public abstract void Visit(NIStdUInt64_t stdUInt64T);
-        public abstract void Visit(NIStdFloat32_t stdFloat32_T);
-        public abstract void Visit(NIStdFloat64_t stdFloat64_T);
-        public abstract void Visit(NIStdBool_t stdBool_T);
+        public abstract void Visit(NIStdFloat32_t stdFloat32T);
+        public abstract void Visit(NIStdFloat64_t stdFloat64T);
+        public abstract void Visit(NIStdBool_t stdBoolT);
         public abstract void Visit(NIStdIntPtr_t stdIntPtrT);
         public abstract void Visit(NIStdArray_t stdArrayT);
         public abstract void Visit(NIStdString_t stdStringT);

@@ -70,7 +70,7 @@ namespace BrideNor
             m_size += 8; // sizeof(double);
         }
 
-        public override void Visit(NIStdBool_t stdBooolT)
+        public override void Visit(NIStdBool_t stdBoolT)
         {
             m_size += 1; // sizeof(bool);
         }
