@@ -356,18 +356,18 @@ namespace BrideNor
                 var pInfo = new ParamInfo()
                 {
                     ParamName = param.Name ?? "",
-                    Flags = (int)ParamFlags.None
+                    Flags = ParameterFlags.None
                 };
                 System.Type typeInfo;
                 if (param.ParameterType.IsByRef)
                 {
-                    pInfo.Flags |= param.IsOut ? (int)ParamFlags.IsOut : (int)ParamFlags.None;
-                    pInfo.Flags |= param.IsIn ? (int)ParamFlags.IsIn : (int)ParamFlags.None;
+                    pInfo.Flags |= param.IsOut ? ParameterFlags.kParamOut : ParameterFlags.None;
+                    pInfo.Flags |= param.IsIn ? ParameterFlags.kParamIn : ParameterFlags.None;
                     // A by-ref parameter carrying neither attribute, as C# ref does, is treated as
                     // both in and out.
-                    if (pInfo.Flags == (int)ParamFlags.None)
+                    if (pInfo.Flags == ParameterFlags.None)
                     {
-                        pInfo.Flags = (int)(ParamFlags.IsOut | ParamFlags.IsIn);
+                        pInfo.Flags = ParameterFlags.kParamOut | ParameterFlags.kParamIn;
                     }
                     typeInfo = param.ParameterType.GetElementType();
                 }
@@ -375,15 +375,15 @@ namespace BrideNor
                 {
                     // Passed by value means in only; any flags set above are replaced, not
                     // combined.
-                    pInfo.Flags = (int)ParamFlags.IsIn;
+                    pInfo.Flags = ParameterFlags.kParamIn;
                     typeInfo = param.ParameterType;
                 }
-                // Only arrays that are not out parameters get HasInitData, and only when the
+                // Only arrays that are not out parameters get kParamCopyOut, and only when the
                 // caller asks for the copy-out mask.
-                if (arrayHasCopyOutMask && ((pInfo.Flags & (int)ParamFlags.IsOut) != (int)ParamFlags.IsOut && param.ParameterType.IsArray))
-                    pInfo.Flags |= (int)ParamFlags.HasInitData; //force-set for array because CopyOut mask is not reflected as event in the host callback thread. But Instead it is expected 
+                if (arrayHasCopyOutMask && ((pInfo.Flags & ParameterFlags.kParamOut) != ParameterFlags.kParamOut && param.ParameterType.IsArray))
+                    pInfo.Flags |= ParameterFlags.kParamCopyOut; //force-set for array because CopyOut mask is not reflected as event in the host callback thread. But Instead it is expected 
                                                                 //as a paramameter that the user has to supply within the body event handler when the registered event is raised from device
-                pInfo.Flags |= param.IsOptional ? (int)ParamFlags.IsOptional : (int)ParamFlags.None;
+                pInfo.Flags |= param.IsOptional ? ParameterFlags.kParamOpt : ParameterFlags.None;
 
                 pInfo.ParamType = new TypeInfo
                 {
@@ -392,14 +392,14 @@ namespace BrideNor
                     TypeFQN = typeInfo.AssemblyQualifiedName,
                     TypeAssembly = typeInfo.Assembly.GetName().FullName,
                     TypeAssemblyPath = typeInfo.Assembly.Location,
-                    Flags = param.ParameterType.IsByRef ? (int)TypeFlags.IsByRef : (int)TypeFlags.None,
+                    Flags = param.ParameterType.IsByRef ? TypeFlags.kTypeIsByRef : TypeFlags.None,
                     ElementTypeName = typeInfo.IsArray ? typeInfo.GetElementType().FullName : string.Empty,
                     ElementTypeAssembly = typeInfo.IsArray ? typeInfo.GetElementType().Assembly.GetName().FullName : string.Empty,
                     ArrDim = typeInfo.IsArray && !typeInfo.GetElementType().IsArray ? typeInfo.GetArrayRank() : 0,
                     EnumInfo =DNCoreUtils.CreateEnumInfo(typeInfo),
                 };
-                pInfo.ParamType.Flags |= typeInfo.IsEnum ? (int)TypeFlags.IsEnum : (int)TypeFlags.None;
-                pInfo.ParamType.Flags |= (typeInfo.IsArray && typeInfo.GetElementType().IsEnum) ? (int)TypeFlags.IsEnumArray : (int)TypeFlags.None;               
+                pInfo.ParamType.Flags |= typeInfo.IsEnum ? TypeFlags.kTypeIsEnum : TypeFlags.None;
+                pInfo.ParamType.Flags |= (typeInfo.IsArray && typeInfo.GetElementType().IsEnum) ? TypeFlags.kTypeIsArrayOfEnum : TypeFlags.None;               
 
                 // Slot 0 is left for the caller to fill, which is why counts are sent as NumParams
                 // + 1.

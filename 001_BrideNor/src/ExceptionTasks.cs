@@ -563,10 +563,10 @@ namespace BrideNor
             // This unifies the overload with the correct method type that we intend to invoke.
             try
             {
-                // A parameter flagged OUTPUT but not ARRAY_SAME_SIZED is looked up as a by-ref type, so
+                // A parameter flagged kParamOut but not kParamArraySameSized is looked up as a by-ref type, so
                 // it matches an overload declared with ref or out. All other flag combinations match by
                 // value. The type used is the runtime type of the NIStdType object.
-                Func<NIStdType, int, System.Type> typeMetricFunc = (NIStdType t, int i) => (m_paramFlags[i] & (int)ParamFlags.OUTPUT) == (int)ParamFlags.OUTPUT && (m_paramFlags[i] & (int)ParamFlags.ARRAY_SAME_SIZED) != (int)ParamFlags.ARRAY_SAME_SIZED
+                Func<NIStdType, int, System.Type> typeMetricFunc = (NIStdType t, int i) => (m_paramFlags[i] & ParameterFlags.kParamOut) == ParameterFlags.kParamOut && (m_paramFlags[i] & ParameterFlags.kParamArraySameSized) != ParameterFlags.kParamArraySameSized
                 ? t.GetType().MakeByRefType()
                 : t.GetType();
 

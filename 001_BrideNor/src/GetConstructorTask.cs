@@ -54,10 +54,10 @@ namespace BrideNor
     {
       try
       {
-        // Parameters flagged OUTPUT become by-ref types unless they are also ARRAY_SAME_SIZED. A
+        // Parameters flagged kParamOut become by-ref types unless they are also kParamArraySameSized. A
         // null type list means a parameterless lookup, and the flags array must be at least as
         // long as the type list.
-        var paramTypes = m_paramTypes?.Select((t, i) => ((m_paramFlags[i] & (int) ParamFlags.OUTPUT) == (int) ParamFlags.OUTPUT) && (m_paramFlags[i] & (int) ParamFlags.ARRAY_SAME_SIZED) != (int) ParamFlags.ARRAY_SAME_SIZED ? t.GetType().MakeByRefType() : t.GetType()).ToArray() ?? Type.EmptyTypes;
+        var paramTypes = m_paramTypes?.Select((t, i) => ((m_paramFlags[i] & ParameterFlags.kParamOut) == ParameterFlags.kParamOut) && (m_paramFlags[i] & ParameterFlags.kParamArraySameSized) != ParameterFlags.kParamArraySameSized ? t.GetType().MakeByRefType() : t.GetType()).ToArray() ?? Type.EmptyTypes;
         m_ctor = m_type.GetConstructor(paramTypes);
         // Structs often have no declared parameterless constructor that reflection can see, so a
         // synthetic default constructor stands in for one.

@@ -23,7 +23,7 @@ namespace BrideNor
       try
       {
         Type type = m_type;
-        // A by-ref type is unwrapped to its element for every field, and only OUTPUT records that
+        // A by-ref type is unwrapped to its element for every field, and only kTypeIsByRef records that
         // it was by-ref.
         if (m_type.IsByRef)
         {
@@ -31,7 +31,7 @@ namespace BrideNor
         }
 
         m_typeInfo = new TypeInfo();
-        m_typeInfo.Flags = m_type.IsByRef ? (int) TypeFlags.OUTPUT : 0;
+        m_typeInfo.Flags = m_type.IsByRef ? TypeFlags.kTypeIsByRef : 0;
         m_typeInfo.Type = DNCoreInteropType.NIStdTypeFromType(type);
         m_typeInfo.TypeName = type.FullName;
         m_typeInfo.TypeFQN = type.AssemblyQualifiedName;
@@ -46,11 +46,11 @@ namespace BrideNor
         m_typeInfo.EnumInfo = DNCoreUtils.CreateEnumInfo(type);
         if (type.IsEnum)
         {
-          m_typeInfo.Flags |= (int)TypeFlags.ENUM;
+          m_typeInfo.Flags |= TypeFlags.kTypeIsEnum;
         }
         if (type.IsArray && type.GetElementType().IsEnum)
         {
-          m_typeInfo.Flags |= (int) TypeFlags.ENUM_ARRAY;
+          m_typeInfo.Flags |= TypeFlags.kTypeIsArrayOfEnum;
         }
       }
       catch (Exception e)

@@ -1,4 +1,3 @@
-global using ParamFlags = BrideNor.ParameterFlags;
 using System;
 
 namespace BrideNor
@@ -15,12 +14,5 @@ namespace BrideNor
         public const Int32 kParamArraySameSized = 0x80;
 
         public const Int32 None = 0;
-        public const Int32 IsIn = kParamIn, INPUT = kParamIn;
-        public const Int32 IsOut = kParamOut, OUTPUT = kParamOut;
-        public const Int32 RETURN_PARAM = kParamRetVal;
-        public const Int32 IsOptional = kParamOpt, OPTIONAL = kParamOpt;
-        public const Int32 HasInitData = kParamCopyOut;
-        public const Int32 HAS_TYPE_INFO = kParamHasTypeInfo;
-        public const Int32 ARRAY_SAME_SIZED = kParamArraySameSized;
     }
 }

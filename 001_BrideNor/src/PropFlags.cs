@@ -7,9 +7,5 @@ namespace BrideNor
         public const Int32 kDNPropRead = 0x01;
         public const Int32 kDNPropWrite = 0x02;
         public const Int32 kPropIsField = 0x04;
-
-        public const Int32 HAS_GETTER = kDNPropRead;
-        public const Int32 HAS_SETTER = kDNPropWrite;
-        public const Int32 IS_STATIC = PropertyMethodFlags.kIsStatic;
     }
 }

@@ -45,18 +45,18 @@ namespace BrideNor
         // One extra slot because index 0 holds the constructed type, so a constructor with 2
         // parameters gives a list of length 3.
         m_paramInfoObj.ParamList = new ParamInfo[m_ctor.GetParameters().Length + 1];
-        m_paramInfoObj.Flags = m_ctor.IsStatic ? (int)MethFlags.IS_STATIC : 0;
+        m_paramInfoObj.Flags = m_ctor.IsStatic ? PropertyMethodFlags.kIsStatic : 0;
         m_paramInfoObj.MethName = m_ctor.DeclaringType.FullName;
         m_paramInfoObj.NumParams = m_ctor.GetParameters().Length;
         m_paramInfoObj.NumOptionalParams = m_ctor.GetParameters().Count(x => x.IsOptional);
 
-        // Slot 0 carries no RETURN_PARAM flag, unlike the method and event tasks; it names the
-        // declaring type and marks it WIRE_ONLY.
+        // Slot 0 carries no kParamRetVal flag, unlike the method and event tasks; it names the
+        // declaring type and marks it kTypeIsWireOnly.
         m_paramInfoObj.ParamList[0] = new ParamInfo();
-        m_paramInfoObj.ParamList[0].Flags = (int)ParamFlags.HAS_TYPE_INFO;
+        m_paramInfoObj.ParamList[0].Flags = ParameterFlags.kParamHasTypeInfo;
         m_paramInfoObj.ParamList[0].ParamName = m_ctor.DeclaringType.FullName;
         m_paramInfoObj.ParamList[0].ParamType = new TypeInfo();
-        m_paramInfoObj.ParamList[0].ParamType.Flags = (int)TypeFlags.WIRE_ONLY;
+        m_paramInfoObj.ParamList[0].ParamType.Flags = TypeFlags.kTypeIsWireOnly;
         m_paramInfoObj.ParamList[0].ParamType.Type = DNCoreInteropType.NIStdTypeFromType(m_ctor.DeclaringType);
         m_paramInfoObj.ParamList[0].ParamType.TypeName = m_ctor.DeclaringType.FullName;
         m_paramInfoObj.ParamList[0].ParamType.TypeFQN = m_ctor.DeclaringType.AssemblyQualifiedName;

@@ -52,19 +52,19 @@ namespace BrideNor
 
         // Static is taken from the add accessor; an event without one is reported as non-static.
         bool isStatic = m_evt.GetAddMethod()?.IsStatic ?? false;
-        m_eventInfo.Flags |= isStatic ? (int) MethFlags.IS_STATIC : 0;
+        m_eventInfo.Flags |= isStatic ? PropertyMethodFlags.kIsStatic : 0;
         m_eventInfo.NumParams = invoke.GetParameters().Length;
         m_eventInfo.NumOptionalParams = invoke.GetParameters().Count(p => p.IsOptional);
         // Slot 0 is the Invoke return value, and parameter i goes to slot i + 1.
         m_eventInfo.ParamList = new ParamInfo[m_eventInfo.NumParams + 1];
         m_eventInfo.ParamList[0] = new ParamInfo();
         m_eventInfo.ParamList[0].ParamName = m_evt.Name;
-        m_eventInfo.ParamList[0].Flags = (int)(ParamFlags.HAS_TYPE_INFO | ParamFlags.RETURN_PARAM);
+        m_eventInfo.ParamList[0].Flags = ParameterFlags.kParamHasTypeInfo | ParameterFlags.kParamRetVal;
         m_eventInfo.ParamList[0].ParamType = new TypeInfo();
         m_eventInfo.ParamList[0].ParamType.Type = DNCoreInteropType.NIStdTypeFromType(invoke.ReturnType);
         m_eventInfo.ParamList[0].ParamType.TypeName = invoke.ReturnType.FullName;
         m_eventInfo.ParamList[0].ParamType.TypeFQN = invoke.ReturnType.AssemblyQualifiedName;
-        m_eventInfo.ParamList[0].ParamType.Flags = (int)(TypeFlags.RETURN | TypeFlags.WIRE_ONLY);
+        m_eventInfo.ParamList[0].ParamType.Flags = TypeFlags.kTypeIsReturn | TypeFlags.kTypeIsWireOnly;
         m_eventInfo.ParamList[0].ParamType.TypeAssembly = invoke.ReturnType.Assembly.GetName().FullName;
         m_eventInfo.ParamList[0].ParamType.TypeAssemblyPath = invoke.ReturnType.Assembly.Location;
         m_eventInfo.ParamList[0].ParamType.ElementTypeName = invoke.ReturnType.IsArray ? invoke.ReturnType.GetElementType().FullName : string.Empty;
@@ -74,9 +74,9 @@ namespace BrideNor
         m_eventInfo.ParamList[0].ParamType.ArrDim = invoke.ReturnType.IsArray && !invoke.ReturnType.GetElementType().IsArray
             ? invoke.ReturnType.GetArrayRank() : 0;
         m_eventInfo.ParamList[0].ParamType.EnumInfo = DNCoreUtils.CreateEnumInfo(invoke.ReturnType);
-        m_eventInfo.ParamList[0].ParamType.Flags |= invoke.ReturnType.IsEnum ? (int) TypeFlags.ENUM : 0;
+        m_eventInfo.ParamList[0].ParamType.Flags |= invoke.ReturnType.IsEnum ? TypeFlags.kTypeIsEnum : 0;
         m_eventInfo.ParamList[0].ParamType.Flags |= invoke.ReturnType.IsArray && invoke.ReturnType.GetElementType().IsEnum
-          ? (int) TypeFlags.ENUM_ARRAY : 0;
+          ? TypeFlags.kTypeIsArrayOfEnum : 0;
 
         // Parameters are described inline here rather than through ReflectMethodParamInfo, so the
         // array copy-out mask is not applied to events.
@@ -99,7 +99,7 @@ namespace BrideNor
           m_eventInfo.ParamList[i + 1].ParamType.Type = DNCoreInteropType.NIStdTypeFromType(paramType);
           m_eventInfo.ParamList[i + 1].ParamType.TypeName = paramType.FullName;
           m_eventInfo.ParamList[i + 1].ParamType.TypeFQN = paramType.AssemblyQualifiedName;
-          m_eventInfo.ParamList[i + 1].ParamType.Flags = param.ParameterType.IsByRef ? (int)TypeFlags.OUTPUT : 0;
+          m_eventInfo.ParamList[i + 1].ParamType.Flags = param.ParameterType.IsByRef ? TypeFlags.kTypeIsByRef : 0;
           m_eventInfo.ParamList[i + 1].ParamType.TypeAssembly = paramType.Assembly.GetName().FullName;
           m_eventInfo.ParamList[i + 1].ParamType.TypeAssemblyPath = paramType.Assembly.Location;
           m_eventInfo.ParamList[i + 1].ParamType.ElementTypeName = paramType.IsArray
@@ -111,30 +111,30 @@ namespace BrideNor
           m_eventInfo.ParamList[i + 1].ParamType.ArrDim = paramType.IsArray && !paramType.GetElementType().IsArray ? paramType.GetArrayRank() : 0;
           m_eventInfo.ParamList[i + 1].ParamType.EnumInfo = DNCoreUtils.CreateEnumInfo(paramType);
 
-          // For by-ref parameters, out maps to OUTPUT and [In] maps to INPUT; a plain ref with
-          // neither attribute becomes INPUT | OUTPUT.
+          // For by-ref parameters, out maps to kParamOut and [In] maps to kParamIn; a plain ref with
+          // neither attribute becomes kParamIn | kParamOut.
           if (param.ParameterType.IsByRef)
           {
             // Flags starts at 0 here, so OR-ing it with itself in the false branch leaves it
             // unchanged.
-            m_eventInfo.ParamList[i + 1].Flags |= param.IsOut ? (int)ParamFlags.OUTPUT : m_eventInfo.ParamList[i + 1].Flags;
-            m_eventInfo.ParamList[i + 1].Flags |= param.IsIn ? (int)ParamFlags.INPUT : m_eventInfo.ParamList[i + 1].Flags;
+            m_eventInfo.ParamList[i + 1].Flags |= param.IsOut ? ParameterFlags.kParamOut : m_eventInfo.ParamList[i + 1].Flags;
+            m_eventInfo.ParamList[i + 1].Flags |= param.IsIn ? ParameterFlags.kParamIn : m_eventInfo.ParamList[i + 1].Flags;
             if (m_eventInfo.ParamList[i + 1].Flags == 0)
             {
-              m_eventInfo.ParamList[i + 1].Flags = (int)ParamFlags.INPUT | (int)ParamFlags.OUTPUT;
+              m_eventInfo.ParamList[i + 1].Flags = ParameterFlags.kParamIn | ParameterFlags.kParamOut;
             }
           }
           else
           {
-            // A value parameter is always INPUT only.
-            m_eventInfo.ParamList[i + 1].Flags = (int)ParamFlags.INPUT;
+            // A value parameter is always kParamIn only.
+            m_eventInfo.ParamList[i + 1].Flags = ParameterFlags.kParamIn;
           }
           // OPTIONAL is added after the direction flags so that the assignments above do not
           // overwrite it.
-          m_eventInfo.ParamList[i + 1].Flags = (param.IsOptional ? (int) ParamFlags.OPTIONAL : 0) | m_eventInfo.ParamList[i + 1].Flags;
-          m_eventInfo.ParamList[i + 1].ParamType.Flags |= paramType.IsEnum ? (int)TypeFlags.ENUM : 0;
+          m_eventInfo.ParamList[i + 1].Flags = (param.IsOptional ? ParameterFlags.kParamOpt : 0) | m_eventInfo.ParamList[i + 1].Flags;
+          m_eventInfo.ParamList[i + 1].ParamType.Flags |= paramType.IsEnum ? TypeFlags.kTypeIsEnum : 0;
           m_eventInfo.ParamList[i + 1].ParamType.Flags |= paramType.IsArray && paramType.GetElementType().IsEnum
-            ? (int)TypeFlags.ENUM_ARRAY : 0;
+            ? TypeFlags.kTypeIsArrayOfEnum : 0;
         }
       }
       catch (Exception e)

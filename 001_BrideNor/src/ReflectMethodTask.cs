@@ -48,7 +48,7 @@ namespace BrideNor
         m_paramInfoObj = new MethInfo();
         // The length is parameters + 1 because slot 0 is reserved for the return value.
         m_paramInfoObj.ParamList = new ParamInfo[m_meth.GetParameters().Length + 1];
-        m_paramInfoObj.Flags = m_meth.IsStatic ? (int)MethFlags.IS_STATIC : 0;
+        m_paramInfoObj.Flags = m_meth.IsStatic ? PropertyMethodFlags.kIsStatic : 0;
         m_paramInfoObj.MethName = m_meth.Name;
         m_paramInfoObj.NumParams = m_meth.GetParameters().Length;
         m_paramInfoObj.NumOptionalParams = m_meth.GetParameters().Count(x => x.IsOptional);
@@ -61,14 +61,14 @@ namespace BrideNor
         }
         m_paramInfoObj.ParamList[0] = new ParamInfo();
         m_paramInfoObj.ParamList[0].ParamName = m_meth.Name;
-        m_paramInfoObj.ParamList[0].Flags = (int)(ParamFlags.HAS_TYPE_INFO | ParamFlags.RETURN_PARAM);
+        m_paramInfoObj.ParamList[0].Flags = ParameterFlags.kParamHasTypeInfo | ParameterFlags.kParamRetVal;
         m_paramInfoObj.ParamList[0].ParamType = new TypeInfo();
         m_paramInfoObj.ParamList[0].ParamType.Type = DNCoreInteropType.NIStdTypeFromType(returnType);
         m_paramInfoObj.ParamList[0].ParamType.TypeName = returnType.FullName;
         m_paramInfoObj.ParamList[0].ParamType.TypeFQN = returnType.AssemblyQualifiedName;
         m_paramInfoObj.ParamList[0].ParamType.TypeAssembly = returnType.Assembly.GetName().FullName;
         m_paramInfoObj.ParamList[0].ParamType.TypeAssemblyPath = returnType.Assembly.Location;
-        m_paramInfoObj.ParamList[0].ParamType.Flags = (int)(TypeFlags.RETURN | TypeFlags.WIRE_ONLY);
+        m_paramInfoObj.ParamList[0].ParamType.Flags = TypeFlags.kTypeIsReturn | TypeFlags.kTypeIsWireOnly;
         m_paramInfoObj.ParamList[0].ParamType.ElementTypeName = returnType.IsArray ? returnType.GetElementType().FullName : string.Empty;
         m_paramInfoObj.ParamList[0].ParamType.ElementTypeAssembly = returnType.IsArray
           ? returnType.GetElementType().Assembly.GetName().FullName
@@ -77,11 +77,11 @@ namespace BrideNor
         m_paramInfoObj.ParamList[0].ParamType.ArrDim = returnType.IsArray && !returnType.GetElementType().IsArray
             ? returnType.GetArrayRank() : 0;
         m_paramInfoObj.ParamList[0].ParamType.EnumInfo = DNCoreUtils.CreateEnumInfo(returnType);
-        // ENUM marks an enum return, and ENUM_ARRAY marks an array whose element type is an enum;
-        // these flags are added to RETURN and WIRE_ONLY.
-        m_paramInfoObj.ParamList[0].ParamType.Flags |= returnType.IsEnum ? (int) TypeFlags.ENUM : 0;
+        // kTypeIsEnum marks an enum return, and kTypeIsArrayOfEnum marks an array whose element type
+        // is an enum; these flags are added to kTypeIsReturn and kTypeIsWireOnly.
+        m_paramInfoObj.ParamList[0].ParamType.Flags |= returnType.IsEnum ? TypeFlags.kTypeIsEnum : 0;
         m_paramInfoObj.ParamList[0].ParamType.Flags |= returnType.IsArray && returnType.GetElementType().IsEnum
-          ? (int) TypeFlags.ENUM_ARRAY : 0;
+          ? TypeFlags.kTypeIsArrayOfEnum : 0;
         DNCoreUtils.ReflectMethodParamInfo(m_meth.GetParameters(), m_paramInfoObj.ParamList, (m_session.InteropVersion >= InteropVersionConstants.kVersionArrayHasCopyOutMask));
       }
       catch (Exception e)

@@ -52,12 +52,12 @@ namespace BrideNor
         // Static is taken from the getter, so a property without a getter is reported as
         // non-static.
         bool isStatic = (m_prop is PropertyInfo) ? (((PropertyInfo) m_prop).GetMethod?.IsStatic ?? false) : ((FieldInfo) m_prop).IsStatic;
-        m_propTypeInfo.Flags |= canRead ? (int)PropFlags.HAS_GETTER : 0;
-        m_propTypeInfo.Flags |= canWrite ? (int)PropFlags.HAS_SETTER : 0;
-        m_propTypeInfo.Flags |= isStatic ? (int)PropFlags.IS_STATIC : 0;
+        m_propTypeInfo.Flags |= canRead ? PropFlags.kDNPropRead : 0;
+        m_propTypeInfo.Flags |= canWrite ? PropFlags.kDNPropWrite : 0;
+        m_propTypeInfo.Flags |= isStatic ? PropertyMethodFlags.kIsStatic : 0;
         var propType = m_prop is PropertyInfo ? ((PropertyInfo)m_prop).PropertyType : ((FieldInfo)m_prop).FieldType;
         var type = propType;
-        // A ref-returning property is described by its element type and marked OUTPUT.
+        // A ref-returning property is described by its element type and marked kTypeIsByRef.
         if (propType.IsByRef)
         {
           type = propType.GetElementType();
@@ -66,7 +66,7 @@ namespace BrideNor
         m_propTypeInfo.PropType.Type = DNCoreInteropType.NIStdTypeFromType(type);
         m_propTypeInfo.PropType.TypeName = type.FullName;
         m_propTypeInfo.PropType.TypeFQN = type.AssemblyQualifiedName;
-        m_propTypeInfo.PropType.Flags = propType.IsByRef ? (int)TypeFlags.OUTPUT : 0;
+        m_propTypeInfo.PropType.Flags = propType.IsByRef ? TypeFlags.kTypeIsByRef : 0;
         m_propTypeInfo.PropType.TypeAssembly = type.Assembly.GetName().FullName;
         m_propTypeInfo.PropType.TypeAssemblyPath = type.Assembly.Location;
         m_propTypeInfo.PropType.ElementTypeName = type.IsArray ? type.GetElementType().FullName : string.Empty;
@@ -75,8 +75,8 @@ namespace BrideNor
           : string.Empty;
         m_propTypeInfo.PropType.ArrDim = type.IsArray && !type.GetElementType().IsArray ? type.GetArrayRank() : 0;
         m_propTypeInfo.PropType.EnumInfo = DNCoreUtils.CreateEnumInfo(type);
-        m_propTypeInfo.PropType.Flags |= type.IsEnum ? (int) TypeFlags.ENUM : 0;
-        m_propTypeInfo.PropType.Flags |= type.IsArray && type.GetElementType().IsEnum ? (int) TypeFlags.ENUM_ARRAY : 0;
+        m_propTypeInfo.PropType.Flags |= type.IsEnum ? TypeFlags.kTypeIsEnum : 0;
+        m_propTypeInfo.PropType.Flags |= type.IsArray && type.GetElementType().IsEnum ? TypeFlags.kTypeIsArrayOfEnum : 0;
       }
       catch (Exception e)
       {

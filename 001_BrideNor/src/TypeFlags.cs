@@ -13,10 +13,5 @@ namespace BrideNor
         public const Int32 kTypeIsWireOnly = 0x40;
 
         public const Int32 None = 0;
-        public const Int32 IsEnum = kTypeIsEnum, ENUM = kTypeIsEnum;
-        public const Int32 IsEnumArray = kTypeIsArrayOfEnum, ENUM_ARRAY = kTypeIsArrayOfEnum;
-        public const Int32 IsByRef = kTypeIsByRef, OUTPUT = kTypeIsByRef;
-        public const Int32 RETURN = kTypeIsReturn;
-        public const Int32 WIRE_ONLY = kTypeIsWireOnly;
     }
 }

@@ -334,7 +334,7 @@ public sealed unsafe class NativeHost
         var strings = Enumerable.Range(0, 6).Select(_ => ReadString(reader)).ToArray();
         int dims = reader.ReadInt32();
         string text = $"{{flags={flags} type={strings[0]} dims={dims} record={ReadType(reader)}";
-        if ((flags & (TypeFlags.IsEnum | TypeFlags.IsEnumArray)) != 0)
+        if ((flags & (TypeFlags.kTypeIsEnum | TypeFlags.kTypeIsArrayOfEnum)) != 0)
         {
             string underlying = ReadString(reader);
             int count = reader.ReadInt32();
