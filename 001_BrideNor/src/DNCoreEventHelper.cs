@@ -74,7 +74,7 @@ namespace BrideNor
 
             // Copy-out array information is only included when the session's interop version is at
             // least kVersionArrayHasCopyOutMask.
-            DNCoreUtils.ReflectMethodParamInfo(paramInfo, prototype.ParamList, session.InteropVersion >= (UInt32)InteropVersionConstants.kVersionArrayHasCopyOutMask);
+            DNCoreUtils.ReflectMethodParamInfo(paramInfo, prototype.ParamList, session.InteropVersion >= InteropVersionConstants.kVersionArrayHasCopyOutMask);
             return prototype;
         }
 
@@ -130,7 +130,7 @@ namespace BrideNor
 
                     // Older native clients send no by-ref values back, so reading them depends on
                     // the interop version.
-                    if (session.InteropVersion >= (uint)InteropVersionConstants.kVersionClientObjAndByRefEventCallbackParamSupport)
+                    if (session.InteropVersion >= InteropVersionConstants.kVersionClientObjAndByRefEventCallbackParamSupport)
                     {
                         // Deserialize ByRef params back into parameter list provided for callback invocation
                         int parmIdx = 0;

@@ -45,7 +45,7 @@ namespace BrideNor
 
         public Int32 ReadInt32()
         {
-            Int32 data = (Int32)Marshal.ReadInt32(m_buf.GetHandle() + (int)m_cur);
+            Int32 data = Marshal.ReadInt32(m_buf.GetHandle() + (int)m_cur);
             Skip32();
             return data;
         }
@@ -99,7 +99,7 @@ namespace BrideNor
         public string ReadString()
         {
             UInt32 len = ReadUInt32();
-            string str = (string)Marshal.PtrToStringAnsi(m_buf.GetHandle() + (int)m_cur, (int)len);
+            string str = Marshal.PtrToStringAnsi(m_buf.GetHandle() + (int)m_cur, (int)len);
             SkipBytes(len);
             return str;
         }
@@ -107,7 +107,7 @@ namespace BrideNor
         public string ReadUTF8String()
         {
             UInt32 len = ReadUInt32();
-            string str = (string)Marshal.PtrToStringUTF8(m_buf.GetHandle() + (int)m_cur, (int)len);
+            string str = Marshal.PtrToStringUTF8(m_buf.GetHandle() + (int)m_cur, (int)len);
             SkipBytes(len);
             return str;
         }
