@@ -195,9 +195,9 @@ namespace BrideNor
             }
             else
             {
-                DNCoreObject_t dncorerefStdType = new DNCoreObject_t();
-                dncorerefStdType.SetType(type);
-                return dncorerefStdType;
+                DNCoreObject_t objectStdType = new DNCoreObject_t();
+                objectStdType.SetType(type);
+                return objectStdType;
             }
         }
 
