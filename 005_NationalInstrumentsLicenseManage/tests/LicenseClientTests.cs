@@ -104,18 +104,19 @@ public class LicenseClientLifetimeTests
         client.ConnectToServer();
         client.ShutdownServer();
 
+        // A call that meets the service while it closes may fail otherwise; once it is gone, calls find it unavailable.
         RpcException error = null;
-        for (int i = 0; i < 50 && error == null; i++)
+        for (int i = 0; i < 50 && error?.StatusCode != StatusCode.Unavailable; i++)
         {
             try
             {
                 client.CreateSession();
-                System.Threading.Thread.Sleep(100);
             }
             catch (RpcException e)
             {
                 error = e;
             }
+            System.Threading.Thread.Sleep(100);
         }
         Assert.Equal(StatusCode.Unavailable, error?.StatusCode);
     }
